@@ -19,6 +19,7 @@ namespace KFdLogisBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKFdLogisWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKFdLogisWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKFdLogisWCF/AS_GetParams", ReplyAction="http://kactus/IKFdLogisWCF/AS_GetParamsResponse")]
