@@ -24,7 +24,7 @@ namespace KFdLogisBD.Tests
 
         private static object[] Sql(KFdLogis kactus, string sql)
         {
-            Assert.Equal(0, kactus.EjecutarSQL(new object[] { sql }, out object filas, out string error));
+            Assert.Equal(0, kactus.EjecutarSQL(new object[] { sql }, out object filas, out _));
             return (object[])filas;
         }
 
@@ -202,7 +202,7 @@ namespace KFdLogisBD.Tests
                 servidor.Detener();
                 servidor.Iniciar();
                 object parametros = DBNull.Value;
-                object[] filas = (object[])kactus.AS_GetRecords("", -1, out int recsOut, 0, "SELECT 1", ref parametros, ref ownerData);
+                kactus.AS_GetRecords("", -1, out int recsOut, 0, "SELECT 1", ref parametros, ref ownerData);
                 Assert.Equal(1, recsOut);
                 COMException ex = Assert.Throws<COMException>(() => otro.BuscarFechaServidor());
                 Assert.Contains("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", ex.Message);
