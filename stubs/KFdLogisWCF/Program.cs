@@ -1,17 +1,25 @@
 // Stand-in for the Kactus application server, which can't be had here: a plain host of the session
 // contract IKFdLogisWCF over net.tcp on Mono's WCF, whose answers come from the call's input, the session
-// and one in-memory SQLite database shared by all sessions. Run: mono KFdLogisWCF.exe <port>
+// and one in-memory SQLite database shared by all sessions. Clients reach it over TLS with the certificate given.
+// Run: mono KFdLogisWCF.exe <port> <certificate.pfx>
 using KFdLogisBD.ServiceReference;
 using Mono.Data.Sqlite;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Runtime.Serialization;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 
 namespace KFdLogisWCF
@@ -28,9 +36,13 @@ namespace KFdLogisWCF
             baseDatos.Open();
             Consultar("CREATE TABLE SALIDAS(PROGRAMA, USUARIO, EMPRESA, FECHA)");
             Consultar("CREATE TABLE RMT(USUARIO, EMPRESA, DATOS)");
+            TcpListener escucha = new TcpListener(IPAddress.Loopback, 0);
+            escucha.Start();
+            int puertoInterno = ((IPEndPoint)escucha.LocalEndpoint).Port;
+            escucha.Stop();
             ServiceHost host = new ServiceHost(typeof(ServidorKFdLogis));
             ServiceEndpoint punto = host.AddServiceEndpoint(typeof(IKFdLogisWCF), new NetTcpBinding(SecurityMode.None),
-                "net.tcp://localhost:" + args[0] + "/IKFdLogisWCF");
+                "net.tcp://localhost:" + args[0] + "/IKFdLogisWCF", new Uri("net.tcp://" + IPAddress.Loopback + ":" + puertoInterno + "/IKFdLogisWCF"));
             foreach (OperationDescription operacion in punto.Contract.Operations)
             {
                 operacion.Behaviors.Remove<DataContractSerializerOperationBehavior>();
@@ -38,7 +50,75 @@ namespace KFdLogisWCF
             }
             punto.Behaviors.Add(new RelacionaRespuestas());
             host.Open();
-            Thread.Sleep(Timeout.Infinite);
+            X509Certificate2 certificado = new X509Certificate2(args[1]);
+            escucha = new TcpListener(IPAddress.Any, int.Parse(args[0]));
+            escucha.Start();
+            while (true)
+            {
+                TcpClient cliente = escucha.AcceptTcpClient();
+                new Thread(() => Atender(cliente, certificado, puertoInterno)).Start();
+            }
+        }
+
+        // Mono's net.tcp takes no TLS upgrade: the client's preamble goes on to the host on the inner port without
+        // the upgrade request, which is answered here, and the stream that TLS carries then goes on both ways.
+        private static void Atender(TcpClient cliente, X509Certificate2 certificado, int puertoInterno)
+        {
+            try
+            {
+                using (cliente)
+                using (TcpClient interno = new TcpClient(IPAddress.Loopback.ToString(), puertoInterno))
+                {
+                    NetworkStream red = cliente.GetStream();
+                    NetworkStream wcf = interno.GetStream();
+                    // Records: 0x00 version (two bytes), 0x02 via (length and text), the others one byte; 0x09 upgrade request.
+                    for (int registro = red.ReadByte(); registro != 0x09; registro = red.ReadByte())
+                    {
+                        wcf.WriteByte((byte)registro);
+                        Pasar(red, wcf, registro == 0x02 ? PasarLongitud(red, wcf) : registro == 0x00 ? 2 : 1);
+                    }
+                    Pasar(red, Stream.Null, PasarLongitud(red, Stream.Null));
+                    red.WriteByte(0x0A);
+                    using (SslStream tls = new SslStream(red))
+                    {
+                        tls.AuthenticateAsServer(certificado);
+                        Task.WaitAny(tls.CopyToAsync(wcf), wcf.CopyToAsync(tls));
+                    }
+                }
+            }
+            catch (IOException)
+            { }
+            catch (AuthenticationException)
+            { }
+        }
+
+        private static int PasarLongitud(Stream origen, Stream destino)
+        {
+            int longitud = 0;
+            for (int desplazamiento = 0; ; desplazamiento += 7)
+            {
+                int octeto = origen.ReadByte();
+                destino.WriteByte((byte)octeto);
+                longitud |= (octeto & 0x7F) << desplazamiento;
+                if (octeto < 0x80)
+                {
+                    return longitud;
+                }
+            }
+        }
+
+        private static void Pasar(Stream origen, Stream destino, int cantidad)
+        {
+            byte[] datos = new byte[cantidad];
+            for (int leidos = 0, n; leidos < cantidad; leidos += n)
+            {
+                n = origen.Read(datos, leidos, cantidad - leidos);
+                if (n == 0)
+                {
+                    throw new EndOfStreamException();
+                }
+            }
+            destino.Write(datos, 0, cantidad);
         }
 
         private static List<object[]> Consultar(string sql, params object[] valores)
