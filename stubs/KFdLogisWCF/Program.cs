@@ -36,10 +36,10 @@ namespace KFdLogisWCF
             baseDatos.Open();
             Consultar("CREATE TABLE SALIDAS(PROGRAMA, USUARIO, EMPRESA, FECHA)");
             Consultar("CREATE TABLE RMT(USUARIO, EMPRESA, DATOS)");
-            TcpListener escucha = new TcpListener(IPAddress.Loopback, 0);
-            escucha.Start();
-            int puertoInterno = ((IPEndPoint)escucha.LocalEndpoint).Port;
-            escucha.Stop();
+            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
+            libre.Start();
+            int puertoInterno = ((IPEndPoint)libre.LocalEndpoint).Port;
+            libre.Stop();
             ServiceHost host = new ServiceHost(typeof(ServidorKFdLogis));
             ServiceEndpoint punto = host.AddServiceEndpoint(typeof(IKFdLogisWCF), new NetTcpBinding(SecurityMode.None),
                 "net.tcp://localhost:" + args[0] + "/IKFdLogisWCF", new Uri("net.tcp://" + IPAddress.Loopback + ":" + puertoInterno + "/IKFdLogisWCF"));
@@ -51,7 +51,7 @@ namespace KFdLogisWCF
             punto.Behaviors.Add(new RelacionaRespuestas());
             host.Open();
             X509Certificate2 certificado = new X509Certificate2(args[1]);
-            escucha = new TcpListener(IPAddress.Any, int.Parse(args[0]));
+            TcpListener escucha = new TcpListener(IPAddress.Any, int.Parse(args[0]));
             escucha.Start();
             while (true)
             {
