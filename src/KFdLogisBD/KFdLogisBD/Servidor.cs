@@ -460,8 +460,8 @@ namespace KFdLogisBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KFdLogis()
@@ -469,7 +469,7 @@ namespace KFdLogisBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -477,11 +477,11 @@ namespace KFdLogisBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IKFdLogisWCF>(valueA, valueB).Channel;
+            g_servidor = servidor;
+            g_puerto = puerto;
+            com = new ServiceWrapper<IKFdLogisWCF>(servidor, puerto).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
@@ -513,7 +513,7 @@ namespace KFdLogisBD
     [Guid("66E23956-271F-4003-95E3-3278A76916D5")]
     public interface IKFdLogis
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
