@@ -109,7 +109,7 @@ namespace KFdLogisBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -135,7 +135,7 @@ namespace KFdLogisBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -159,7 +159,7 @@ namespace KFdLogisBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -183,7 +183,7 @@ namespace KFdLogisBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -206,7 +206,7 @@ namespace KFdLogisBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -273,11 +273,11 @@ namespace KFdLogisBD
             }
             catch (CommunicationException exn)
             {
-                throw new COMException(exn.GetType().FullName + Message);
+                throw new COMException(exn.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException exn)
             {
-                throw new COMException(exn.GetType().FullName + Message);
+                throw new COMException(exn.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -296,11 +296,11 @@ namespace KFdLogisBD
             }
             catch (CommunicationException exn)
             {
-                throw new COMException(exn.GetType().FullName + "  " + Message);
+                throw new COMException(exn.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exn)
             {
-                throw new COMException(exn.GetType().FullName + "  " + Message);
+                throw new COMException(exn.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exn)
             {
@@ -319,11 +319,11 @@ namespace KFdLogisBD
             }
             catch (CommunicationException exn)
             {
-                throw new COMException(exn.GetType().FullName + "  " + Message);
+                throw new COMException(exn.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exn)
             {
-                throw new COMException(exn.GetType().FullName + "  " + Message);
+                throw new COMException(exn.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exn)
             {
@@ -345,11 +345,11 @@ namespace KFdLogisBD
             }
             catch (CommunicationException exn)
             {
-                throw new COMException(exn.GetType().FullName + "  " + Message);
+                throw new COMException(exn.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exn)
             {
-                throw new COMException(exn.GetType().FullName + "  " + Message);
+                throw new COMException(exn.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exn)
             {
@@ -370,11 +370,11 @@ namespace KFdLogisBD
             }
             catch (CommunicationException exn)
             {
-                throw new COMException(exn.GetType().FullName + "  " + Message);
+                throw new COMException(exn.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exn)
             {
-                throw new COMException(exn.GetType().FullName + "  " + Message);
+                throw new COMException(exn.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exn)
             {
@@ -394,11 +394,11 @@ namespace KFdLogisBD
             }
             catch (CommunicationException exn)
             {
-                throw new COMException(exn.GetType().FullName + "  " + Message);
+                throw new COMException(exn.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException exn)
             {
-                throw new COMException(exn.GetType().FullName + "  " + Message);
+                throw new COMException(exn.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception exn)
             {
@@ -462,7 +462,7 @@ namespace KFdLogisBD
         private string g_Txterror;
         private string g_servidor;
         private string g_puerto;
-        private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KFdLogis()
         { }
