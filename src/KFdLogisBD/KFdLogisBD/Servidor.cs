@@ -3,7 +3,6 @@ using KFdLogisBD.ServiceReference;
 using Midas;
 using System;
 using System.Runtime.InteropServices;
-using System.Linq.Expressions;
 using System.ServiceModel;
 
 
@@ -361,8 +360,7 @@ namespace KFdLogisBD
             try
             {
                 object[] data = (object[])pDataIN;
-                int response = com.GenerarRMT(data);
-                return response;
+                return com.GenerarRMT(data);
             }
             catch (FaultException exn)
             {
